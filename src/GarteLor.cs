@@ -27,8 +27,8 @@ namespace ObteMex
 
         private void InicializaServer()
         {
-            // Builds a new channel from the stored endpoint values; the old one is replaced
-            // without being closed, so the new session starts with no server-side state.
+            // Builds a new channel from the stored endpoint values; the old one is aborted, and
+            // the new session starts with no server-side state.
             Set_Appserver(g_valueA, g_valueB);
             // Replays the last login input so the new session is authenticated again. A result of
             // 1 is taken as a failed login and surfaces the server's error text to the caller.
@@ -59,6 +59,8 @@ namespace ObteMex
             g_valueB = valueB;
 
             ServiceWrapper<IGarteLorWCF> wrapper = new ServiceWrapper<IGarteLorWCF>(valueA, valueB);
+            if (com != null)
+                ((IClientChannel)com).Abort();
             com = wrapper.Channel;
         }
 
@@ -80,20 +82,18 @@ namespace ObteMex
             {
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException)
+            catch (CommunicationException ex)
             {   
-                // Reconnects, logs in again and retries once; if the retry fails too, that
-                // exception reaches the COM caller unwrapped, as it is thrown from inside a catch
-                // block.
+                // Reconnects and logs in again, but does not send the delta a second time, as the
+                // server may have applied it before the failure; the caller gets the inactivity
+                // message.
                 InicializaServer();
-                object ret = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return ret == null ? DBNull.Value : ret;
+                throw new COMException(ex.GetType().FullName + Message);
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {   
                 InicializaServer();
-                object ret = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return ret == null ? DBNull.Value : ret;
+                throw new COMException(ex.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -299,9 +299,9 @@ namespace ObteMex
         #region IServiceGateway Members
 
         /// <summary>
-        /// Returns the server's login result. On a communication failure or timeout it returns 0
-        /// with the exception text as the error, and never throws; InicializaServer treats only 1
-        /// as failure, so a failed reconnect login goes unnoticed there.
+        /// Returns the server's login result. On a communication failure or timeout it returns 1,
+        /// as for a failed login, with the exception text as the error, and does not throw;
+        /// InicializaServer then reports that text.
         /// </summary>
         public int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError)
         {
@@ -324,13 +324,13 @@ namespace ObteMex
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException ex)
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (Exception ex)
             {
@@ -526,26 +526,17 @@ namespace ObteMex
             {
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException)
+            catch (CommunicationException ex)
             {
-                // Reconnects, logs in again and runs the SQL a second time; a statement that
-                // reached the server before the failure may run twice.
+                // Reconnects and logs in again, but does not run the SQL a second time, as a
+                // statement that reached the server before the failure would run twice.
                 InicializaServer();
-                object[] lpDataIN = (object[])pDataIN;
-                object[] lpDataOUT;
-                int ret = com.EjecutarSQL(lpDataIN, out lpDataOUT, out pStError);
-                pDataOUT = lpDataOUT;
-                return ret;
+                throw new COMException(ex.GetType().FullName + "  " + Message);
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
                 InicializaServer();
-                object[] lpDataIN = (object[])pDataIN;
-                object[] lpDataOUT;
-
-                int ret = com.EjecutarSQL(lpDataIN, out lpDataOUT, out pStError);
-                pDataOUT = lpDataOUT;
-                return ret;
+                throw new COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {

@@ -61,6 +61,8 @@ namespace ObteMex.Tests
             Assert.Equal("Usuario o clave incorrectos", error);
             Assert.Equal(0, gateway.ProgramLogin(new object[] { "ana", "secreto" }, out dataOut, out error));
             Assert.Equal("ana", ((object[])dataOut)[0]);
+            Restart();
+            Assert.Equal(1, gateway.ProgramLogin(new object[] { "ana", "secreto" }, out dataOut, out error));
         }
 
         [Fact]
@@ -201,15 +203,23 @@ namespace ObteMex.Tests
             Assert.NotNull(gateway.AS_GetRecords("Empleados", -1, out recs, 0, "", ref prms, ref owner));
             Assert.Equal(2, Count("ProgramLogin(ana, secreto)"));
 
+            // A write is not sent a second time: the caller is told, on a session logged in again.
             Restart();
             object dataOut;
             string error;
+            Assert.Throws<COMException>(() => gateway.EjecutarSQL(new object[] { "SELECT 1" }, out dataOut, out error));
+            Assert.Equal(0, Count("EjecutarSQL(SELECT 1)"));
             Assert.Equal(0, gateway.EjecutarSQL(new object[] { "SELECT 1" }, out dataOut, out error));
             Assert.Equal(3, Count("ProgramLogin(ana, secreto)"));
 
             Restart();
+            Assert.Throws<COMException>(() => gateway.AS_ApplyUpdates("Empleados", new byte[] { 1 }, 0, out recs, ref owner));
+            Assert.Equal(0, Count("AS_ApplyUpdates(Empleados, byte[1], 0, null)"));
+            Assert.Equal(4, Count("ProgramLogin(ana, secreto)"));
+
+            Restart();
             Assert.Throws<COMException>(() => gateway.Generic(new object[] { 1 }, out dataOut));
-            Assert.Equal(3, Count("ProgramLogin(ana, secreto)"));
+            Assert.Equal(4, Count("ProgramLogin(ana, secreto)"));
         }
 
         [Fact]
