@@ -29,7 +29,7 @@ namespace ObteMex
         {
             // Builds a new channel from the stored endpoint values; the old one is aborted, and
             // the new session starts with no server-side state.
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             // Replays the last login input so the new session is authenticated again. A result of
             // 1 is taken as a failed login and surfaces the server's error text to the caller.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
@@ -46,19 +46,19 @@ namespace ObteMex
         private object g_data_out;
         private string g_Txterror;
 
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
 
         /// <summary>
         /// Stores the endpoint values so a reconnect can rebuild the channel with the same
         /// settings.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
 
-            ServiceWrapper<IGarteLorWCF> wrapper = new ServiceWrapper<IGarteLorWCF>(valueA, valueB);
+            ServiceWrapper<IGarteLorWCF> wrapper = new ServiceWrapper<IGarteLorWCF>(host, port);
             if (com != null)
                 ((IClientChannel)com).Abort();
             com = wrapper.Channel;

@@ -15,7 +15,7 @@ namespace ObteMex
         /// <summary>
         /// Must be called first, because every other member uses the channel it creates.
         /// </summary>
-        void Set_Appserver(String valueA, String valueB);
+        void Set_Appserver(String host, String port);
         Int32 ProgramLogin(Object p_data_in, out Object p_data_out, out String p_txtError);
         Int32 Generic(Object pDataIN, out Object pDataOUT);        
         DateTime BuscarFechaServidor();
