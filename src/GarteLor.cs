@@ -117,7 +117,7 @@ namespace ObteMex
             object[] lParams;
             // A scalar parameter is wrapped in a one-element array to fit the contract's ref
             // object[] signature.
-            if (Params is object[] && !(Params is DBNull))
+            if (Params is object[])
                 lParams = (object[])Params;
             else
             {
@@ -199,7 +199,7 @@ namespace ObteMex
         {
             try
             {
-                return (object)com.AS_GetProviderNames();
+                return com.AS_GetProviderNames();
             }
             catch (FaultException ex)
             {
@@ -208,7 +208,7 @@ namespace ObteMex
             catch (CommunicationException)
             {   
                 InicializaServer();
-                return (object)com.AS_GetProviderNames();
+                return com.AS_GetProviderNames();
             }
             catch (TimeoutException ex)
             {
@@ -464,8 +464,7 @@ namespace ObteMex
             try
             {
                 object[] lDataIN = (object[])pDataIN;
-                int ret = this.com.GenerarRMT(lDataIN);
-                return ret;
+                return com.GenerarRMT(lDataIN);
             }
             catch (FaultException ex)
             {
